@@ -43,8 +43,8 @@ namespace Medium
             }
 
             // This is the fallback when no player actions are given, no binding exists or no
-            // player action matches.
-            return actions.Get(input);
+            // player action matches. Where no sequence takes the input, the generic refusal does.
+            return actions.Get(input) ?? actionNotInPlotgraph;
         }
 
         /// <summary>
