@@ -280,7 +280,7 @@ namespace Medium
             // When the owner is armed, the thief only approaches and the owner draws. No items
             // change hands.
             actions.Add(new Sequence("Rob", "thief", "item", "owner")
-                .If((d, args) => d.CharacterIsArmed(args[0]))
+                .If((d, args) => d.CharacterIsArmed(args[2]))
                 .Add("WalkTo", false, "thief", "owner")
                 .Add((a, d) => string.Format("Draw({1}, {0})", d.lists.Get("name", a[0], "sword", bool.TrueString), a[0]), true, "owner"));
             actions.Add(new Sequence("input Rob", "owner")

@@ -37,6 +37,7 @@ namespace Medium.Tests
 
             Assert.Equal(new[] { "HideNarration()" }, Run(database, "input Key Cancel"));
             Assert.Equal(new[] { "WalkTo(Bandit, Guard)", "Draw(Guard, GuardSword)" }, Run(database, "rob(Bandit, GuardSword, Guard)"));
+            Assert.Equal(new[] { "SetNarration('You cannot do this action at this time.')", "ShowNarration()" }, Run(database, "rob(Bandit, PlayerCoin, Grandmother)"));
             Assert.Equal(new[] { "SetNarration('I have to get my grandmother`s medicine first!')", "ShowNarration()" }, Run(database, "input Open Cottage.Door"));
         }
 
