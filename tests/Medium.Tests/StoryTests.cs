@@ -8,9 +8,9 @@ using Xunit;
 namespace Medium.Tests
 {
     /// <summary>
-    /// Each job played through the program's own loop, the engine answering every statement.
+    /// The story played through the program's own loop, the engine answering every statement.
     /// </summary>
-    public class JobTests
+    public class StoryTests
     {
         private static readonly string[] Coin = { "input Talk Grandmother", "input Selected Grandma" };
         private static readonly string[] HomeToMarket = { "input Go Home.Door", "input arrived Player position Cottage.Exit", "input Open Crossroads.Gate" };
