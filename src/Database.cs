@@ -233,28 +233,28 @@ namespace Medium
                     // The player is already beside the owner by the time this runs, so only
                     // another thief walks over. The list is hidden whenever the player is thief or
                     // victim.
-                    var statments = new List<string>();
+                    var statements = new List<string>();
                     if (!a[0].Equals("Player"))
                     {
-                        statments.Add(string.Format("WalkTo({0}, {1})", a[0], a[1]));
+                        statements.Add(string.Format("WalkTo({0}, {1})", a[0], a[1]));
                     }
                     if (a[0].Equals("Player") || a[1].Equals("Player"))
                     {
-                        statments.Add("HideList()");
+                        statements.Add("HideList()");
                     }
 
-                    return statments;
+                    return statements;
                 }, false, "thief", "owner")
                 .Add("StopMovement", false, "owner")
                 .Add((a, d) =>
                 {
-                    var statments = new List<string>();
+                    var statements = new List<string>();
                     if (a[0].Equals("Player") || a[1].Equals("Player"))
                     {
-                        statments.Add("DisableInput()");
+                        statements.Add("DisableInput()");
                     }
-                    statments.Add(string.Format("Draw({1}, {0})", d.lists.Get("name", a[0], "sword", bool.TrueString), a[0]));
-                    return statments;
+                    statements.Add(string.Format("Draw({1}, {0})", d.lists.Get("name", a[0], "sword", bool.TrueString), a[0]));
+                    return statements;
                 }, true, "thief", "owner" )
                 .Add("SetExpression", false, "owner", "'Scared'")
                 .Add("Take", false, "thief", "item", "owner")
@@ -406,13 +406,13 @@ namespace Medium
                 .Add("StopMovement", false, "victim")
                 .Add((a, d) => 
                 {
-                    var statments = new List<string>();
+                    var statements = new List<string>();
                     if (a[0].Equals("Player") || a[1].Equals("Player"))
                     {
-                        statments.Add("DisableInput()");
+                        statements.Add("DisableInput()");
                     }
-                    statments.Add(string.Format("Draw({1}, {0})", d.lists.Get("name", a[0], "sword", bool.TrueString), a[0]));
-                    return statments;
+                    statements.Add(string.Format("Draw({1}, {0})", d.lists.Get("name", a[0], "sword", bool.TrueString), a[0]));
+                    return statements;
                 }, true, "attacker", "victim" )
                 .Add("SetExpression", false, "victim", "'Scared'")
                 .Add("Attack", false, "attacker", "victim")
